@@ -1,0 +1,8 @@
+namespace CytaTro
+{
+    internal sealed class HuffItems
+    {
+        internal HuffmanTree Lit;
+        internal HuffmanTree Dist;
+    }
+}
