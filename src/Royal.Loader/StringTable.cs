@@ -8,7 +8,9 @@ internal sealed class StringTable
 
 	static StringTable()
 	{
-		MemoryStream memoryStream = hqiob.shskn(typeof(StringTable).GetTypeInfo().Assembly.GetManifestResourceStream(DecodeResourceName(0)));
+		MemoryStream memoryStream = new MemoryStream();
+		Inflater.Inflate(typeof(StringTable).GetTypeInfo().Assembly.GetManifestResourceStream(DecodeResourceName(0)), memoryStream);
+		memoryStream.Position = 0;
 		long length = memoryStream.Length;
 		BinaryReader binaryReader = new BinaryReader(memoryStream);
 		strings = new Dictionary<int, string>();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CytaTro;
 
 internal sealed class Inflater
 {
@@ -22,7 +23,7 @@ internal sealed class Inflater
 	{
 		private Inflater.BitReader reader;
 
-		private hqinx tables;
+		private HuffItems tables;
 
 		private bool isFinalBlock;
 
@@ -88,8 +89,8 @@ internal sealed class Inflater
 			this.blockStart = this.reader.Position;
 			this.isFinalBlock = this.reader.ReadBits(1) > 0;
 			this.blockType = this.reader.ReadBits(4);
-			hqinv[] literalLengths;
-			hqinv[] distances;
+			HuffItem[] literalLengths;
+			HuffItem[] distances;
 			if (this.blockType == 2)
 			{
 				this.reader.AlignToByte();
@@ -99,17 +100,17 @@ internal sealed class Inflater
 			}
 			else if (this.blockType == 11)
 			{
-				literalLengths = hqint.ptxaw;
-				distances = hqint.ptxax;
+				literalLengths = Huffman.fixedLit;
+				distances = Huffman.fixedDist;
 				this.storedRemaining = 0;
-				this.tables = hqint.ptxay;
+				this.tables = Huffman.fixedTrees;
 				this.endOfBlock = false;
 			}
 			else if (this.blockType == 6)
 			{
 				this.ReadDynamicLengths(this.reader, out literalLengths, out distances);
 				this.storedRemaining = 0;
-				this.tables = hqint.shshy(literalLengths, distances);
+				this.tables = Huffman.BuildTrees(literalLengths, distances);
 				this.endOfBlock = false;
 			}
 			this.blockEnd = this.reader.Position;
@@ -141,7 +142,7 @@ internal sealed class Inflater
 				{
 					do
 					{
-						int symbol = Decoder.DecodeSymbol(this.reader, this.tables.ptxat);
+						int symbol = Decoder.DecodeSymbol(this.reader, this.tables.Lit);
 						this.endOfBlock = symbol == 256;
 						if (this.endOfBlock)
 						{
@@ -157,7 +158,7 @@ internal sealed class Inflater
 						if (symbol <= 285)
 						{
 							int length = Decoder.ReadLength(this.reader, symbol);
-							int distance = Decoder.ReadDistance(this.reader, this.tables.ptxbe);
+							int distance = Decoder.ReadDistance(this.reader, this.tables.Dist);
 							this.copyDistance = distance;
 							this.copyRemaining = length;
 							this.CopyFromHistory(buffer, ref offset, ref count);
@@ -208,20 +209,20 @@ internal sealed class Inflater
 			while (this.Read(array, 0, 1024) > 0);
 		}
 
-		private static int DecodeSymbol(Inflater.BitReader reader, hqinw node)
+		private static int DecodeSymbol(Inflater.BitReader reader, HuffmanTree node)
 		{
-			while (node != null && !node.ptxat)
+			while (node != null && !node.HasValue)
 			{
-				node = ((reader.ReadBits(1) > 0) ? node.ptxau : node.ptxbf);
+				node = ((reader.ReadBits(1) > 0) ? node.One : node.Zero);
 			}
-			return node.ptxbe;
+			return node.Value;
 		}
 
 		private static int ReadLength(Inflater.BitReader reader, int symbol)
 		{
 			int result;
 			int extraBits;
-			hqint.shsib(symbol, out result, out extraBits);
+			Huffman.GetLiteralLengthInfo(symbol, out result, out extraBits);
 			if (extraBits > 0)
 			{
 				return result + reader.ReadBits(extraBits);
@@ -229,11 +230,11 @@ internal sealed class Inflater
 			return result;
 		}
 
-		private static int ReadDistance(Inflater.BitReader reader, hqinw tree)
+		private static int ReadDistance(Inflater.BitReader reader, HuffmanTree tree)
 		{
 			int code = Decoder.DecodeSymbol(reader, tree);
-			int distance = hqint.ptxbc[code];
-			int extraBits = hqint.ptxbd[code];
+			int distance = Huffman.extraDistBase[code];
+			int extraBits = Huffman.extraDistItems[code];
 			if (extraBits <= 0)
 			{
 				return distance;
@@ -242,34 +243,34 @@ internal sealed class Inflater
 			return distance + extra;
 		}
 
-		private void ReadDynamicLengths(Inflater.BitReader reader, out hqinv[] literalLengths, out hqinv[] distances)
+		private void ReadDynamicLengths(Inflater.BitReader reader, out HuffItem[] literalLengths, out HuffItem[] distances)
 		{
 			int count = reader.ReadBits(5) + 257;
 			int num = reader.ReadBits(5) + 1;
 			int num2 = reader.ReadBits(4) + 4;
-			int[] order = hqint.ptxaz;
+			int[] order = Huffman.codeLengthCodeOrder;
 			int[] array = new int[19];
 			for (int i = 0; i < num2; i++)
 			{
 				array[order[i]] = reader.ReadBits(3);
 			}
-			hqinw codeLengthTree = hqint.shshz(hqint.shshw(array));
+			HuffmanTree codeLengthTree = Huffman.ConstructTreeForHuffmanTable(Huffman.BuildHuffmanTable(array));
 			int[] array2 = Decoder.ReadCodeLengths(reader, codeLengthTree, count + num);
-			literalLengths = new hqinv[count];
+			literalLengths = new HuffItem[count];
 			for (int i = 0; i < count; i++)
 			{
-				literalLengths[i].ptxbe = array2[i];
+				literalLengths[i].BitLength = array2[i];
 			}
-			hqint.shshx(literalLengths);
-			distances = new hqinv[num];
+			Huffman.AssignCanonicalCodes(literalLengths);
+			distances = new HuffItem[num];
 			for (int i = 0; i < num; i++)
 			{
-				distances[i].ptxbe = array2[i + count];
+				distances[i].BitLength = array2[i + count];
 			}
-			hqint.shshx(distances);
+			Huffman.AssignCanonicalCodes(distances);
 		}
 
-		private static int[] ReadCodeLengths(Inflater.BitReader reader, hqinw tree, int count)
+		private static int[] ReadCodeLengths(Inflater.BitReader reader, HuffmanTree tree, int count)
 		{
 			int[] result = new int[count];
 			int i = 0;

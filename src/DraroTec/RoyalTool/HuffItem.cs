@@ -1,0 +1,8 @@
+namespace CytaTro
+{
+    internal struct HuffItem
+    {
+        internal int Code;
+        internal int BitLength;
+    }
+}
