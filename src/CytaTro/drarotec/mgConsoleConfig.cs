@@ -335,7 +335,7 @@ namespace CytaTro.Server.DraroTec
             sb.Append(string.Format(StringTable.Get(3087), CheckForUpdates));
             sb.Append(string.Format(StringTable.Get(3110), CheckForUpdatesIncludeBetaVersions));
             sb.Append(string.Format(StringTable.Get(3227), UseProxy));
-            sb.Append(string.Format(StringTable.Get(3200), UseProxy));
+            sb.Append(string.Format(StringTable.Get(3200), ProxySettings.Hostname));
             sb.Append(string.Format(StringTable.Get(3235), ProxySettings.Port));
             sb.Append(string.Concat(StringTable.Get(3434), ProxySettings.Username, StringTable.Get(3347)));
             sb.Append(StringTable.Get(3385));
@@ -372,7 +372,7 @@ namespace CytaTro.Server.DraroTec
             sb.Append(string.Format(StringTable.Get(5904), DocumentStoreNumberOfBackups));
             sb.Append(string.Format(StringTable.Get(6097), DocumentStoreACLEnabled));
             sb.Append(string.Format(StringTable.Get(6040), DocumentStoreMFAMode));
-            sb.Append(string.Format(StringTable.Get(6057), DocumentStoreACLEnabled));
+            sb.Append(string.Format(StringTable.Get(6057), DocumentStoreMigrationTask1Done));
             sb.Append(string.Format(StringTable.Get(5904), DocumentStoreNumberOfBackups));
             sb.Append(string.Format(StringTable.Get(5216), MFAEnabled_GenericTOTPAuthenticator));
             sb.Append(string.Format(StringTable.Get(5331), MFAEnabled_Yubikey));
