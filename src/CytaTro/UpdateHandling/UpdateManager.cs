@@ -399,9 +399,9 @@ namespace CytaTro.UpdateHandling
             {
                 return;
             }
-            if (e.Cancelled)
+            if (e.Cancelled || e.Error != null)
             {
-                DownloadVersionInfo.LastException = null;
+                DownloadVersionInfo.LastException = e.Cancelled ? null : e.Error;
                 DownloadFileLocation = string.Empty;
                 this.UpdateDownloadFinished?.Invoke(this, new UpdateEventArgs(DownloadVersionInfo));
                 DownloadVersionInfo = null;

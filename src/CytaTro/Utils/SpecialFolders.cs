@@ -15,7 +15,7 @@ namespace CytaTro.Utils
         /// </summary>
         public static string GetAppDirectory()
         {
-            string directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DraroTec");
+            string directory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "DraroTec");
             Directory.CreateDirectory(directory);
             return directory + Path.DirectorySeparatorChar;
         }
