@@ -125,7 +125,7 @@ namespace DraroTec.Core.Tests
 
             Assert.Null(finished);
             Assert.Null(completed.VersionInfo.LastException);
-            string expected = Path.Combine(AppDataHome, "DraroTec", "DraroTec_Install_Version_2.msi");
+            string expected = CytaTro.Utils.SpecialFolders.GetAppDirectory() + "DraroTec_Install_Version_2.msi";
             Assert.Equal(expected, manager.DownloadFileLocation);
             Assert.Equal("installer", File.ReadAllText(expected));
             Assert.False(File.Exists(Path.ChangeExtension(expected, ".tmp")));
