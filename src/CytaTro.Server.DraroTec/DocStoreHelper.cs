@@ -342,7 +342,7 @@ namespace CytaTro.Server.DraroTec
                 {
                   throw new DocStoreException("Unable to retrieve management endpoint for online request.");
                 }
-                OpenDocument(mgmtEp, serverId.ToString(), documentOwner: useMfaString, executionId: args.ExecutionId);
+                OpenDocument(mgmtEp, e.Request.Arguments[StoreArgumentKeys.DocStore.DocumentName], e.Request.Arguments[StoreArgumentKeys.DocStore.DocumentOwner], executionId: args.ExecutionId);
                 return;
               }
               else
@@ -425,7 +425,7 @@ namespace CytaTro.Server.DraroTec
       {
         if (Enum.TryParse(resultCodeString, out returnCode) == false)
         {
-          ReturnCode = MfaReturnCode.NotAvailable;
+          returnCode = MfaReturnCode.NotAvailable;
         }
       }
       ReturnCode = returnCode;

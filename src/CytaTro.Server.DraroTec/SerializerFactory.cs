@@ -1,12 +1,12 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Xml.Serialization;
 
 namespace CytaTro.Server.DraroTec
 {
     public static class SerializerFactory
     {
-        private static readonly Dictionary<Type, XmlSerializer> _serializers = new Dictionary<Type, XmlSerializer>();
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> _serializers = new ConcurrentDictionary<Type, XmlSerializer>();
 
         public static XmlSerializer Create(Type type)
         {
@@ -15,7 +15,7 @@ namespace CytaTro.Server.DraroTec
                 return _serializers[type];
             }
 
-            lock (((System.Collections.IDictionary)_serializers).SyncRoot)
+            lock (_serializers)
             {
                 if (_serializers.ContainsKey(type))
                 {
@@ -25,7 +25,7 @@ namespace CytaTro.Server.DraroTec
                 {
                     XmlSerializer tempSerializer = null;
                     tempSerializer = new XmlSerializer(type, new Type[] { typeof(string[]) });
-                    _serializers.Add(type, tempSerializer);
+                    _serializers.TryAdd(type, tempSerializer);
                     return tempSerializer;
                 }
             }

@@ -132,10 +132,16 @@ namespace CytaTro.Server.DraroTec
                 SensitiveRequestArgumentKeys = original.SensitiveRequestArgumentKeys,
                 RequestMaxRecords = original.RequestMaxRecords,
                 RequestRecordOffset = original.RequestRecordOffset,
+                EndpointAction = original.EndpointAction,
+                EndpointVerb = original.EndpointVerb,
                 LocalExecution = original.LocalExecution,
                 RequestUsername = original.RequestUsername,
                 ClientIP = original.ClientIP,
                 ContractVersion = original.ContractVersion,
+                ClientTimeoutInMs = original.ClientTimeoutInMs,
+                TrackRunningServerCall = original.TrackRunningServerCall,
+                ForceDestinationHost = original.ForceDestinationHost,
+                FailoverHosts = original.FailoverHosts,
                 FailoverHostIndex = original.FailoverHostIndex
             };
 

@@ -59,10 +59,16 @@ namespace DraroTec.Core.Tests
         [Fact]
         public void CloneWithoutSanitizeKeepsSecrets()
         {
-            var clone = DraroTecRequest.Clone(NewRequest());
+            var request = NewRequest();
+            request.EndpointVerb = "get";
+            request.FailoverHosts = "a;b";
+            request.ForceDestinationHost = "b";
+            request.ClientTimeoutInMs = 5000;
+            var clone = DraroTecRequest.Clone(request);
 
             Assert.Equal("gateway-secret", clone.GatewayPassword);
             Assert.Equal("token-secret", clone.RequestArguments["Token"]);
+            Assert.Equal(("get", "a;b", "b", 5000), (clone.EndpointVerb, clone.FailoverHosts, clone.ForceDestinationHost, clone.ClientTimeoutInMs));
         }
 
         [Fact]

@@ -34,6 +34,10 @@ namespace DraroTec.Core.Tests
             Assert.Equal(holder.Counts, read.Counts);
             Assert.Equal(typeof(Guid), (Type)read.Kind);
             Assert.True(read.Kind == holder.Kind);
+
+            writer = new StringWriter();
+            serializer.Serialize(writer, new Holder { Kind = typeof(Holder) });
+            Assert.Equal(typeof(Holder), (Type)((Holder)serializer.Deserialize(new StringReader(writer.ToString()))).Kind);
         }
 
         [Fact]

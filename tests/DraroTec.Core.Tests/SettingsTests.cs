@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -98,6 +99,24 @@ namespace DraroTec.Core.Tests
             Assert.Equal("  UseSSL: ", lines[4]);
             Assert.Equal("  IPAddress: 127.0.0.1", new Settings { UseSSL = false }.ToString(";", "  ").Split(';')[2]);
             Assert.Equal("  UseSSL: false", new Settings { UseSSL = false }.ToString(";", "  ").Split(';')[4]);
+        }
+
+        // A stream such as a network stream, that hands out fewer bytes than asked for.
+        private sealed class TrickleStream(byte[] data) : MemoryStream(data)
+        {
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1));
+        }
+
+        [Fact]
+        public void StringTableInflaterReadsAStoredBlockWholeFromShortReads()
+        {
+            byte[] body = Encoding.UTF8.GetBytes("stored block");
+            byte[] block = [1 | 2 << 1, (byte)(body.Length ^ 8806), (byte)((body.Length ^ 8806) >> 8), .. body];
+            var output = new MemoryStream();
+
+            typeof(BradeVanConfigBase).Assembly.GetType("Inflater").GetMethod("Inflate").Invoke(null, [new TrickleStream(block), output]);
+
+            Assert.Equal(body, output.ToArray());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
@@ -23,7 +24,7 @@ namespace CytaTro.Server.DraroTec
                 }
                 else
                 {
-                    type = Type.GetType(value);
+                    type = Type.GetType(value) ?? AppDomain.CurrentDomain.GetAssemblies().Select(assembly => assembly.GetType(value)).FirstOrDefault(found => found != null);
                 }
             }
         }

@@ -362,7 +362,16 @@ internal sealed class Inflater
 
 		internal void ReadBytes(byte[] buffer, int offset, int count)
 		{
-			int num = this.stream.Read(buffer, offset, count);
+			int num = 0;
+			while (num < count)
+			{
+				int chunk = this.stream.Read(buffer, offset + num, count - num);
+				if (chunk <= 0)
+				{
+					throw new EndOfStreamException();
+				}
+				num += chunk;
+			}
 			this.Position += (long)(num << 3);
 		}
 	}

@@ -436,6 +436,8 @@ namespace CytaTro.Server.DraroTec
             rs.ExecuteOnLocalService += this.Request_ExecuteLocally;
 
             args.IsProxyRequest = proxyRequest;
+            args.CountOpenCall = countOpenCall;
+            args.ProxyUsername = proxyUsername;
 
             if (countOpenCall)
             {

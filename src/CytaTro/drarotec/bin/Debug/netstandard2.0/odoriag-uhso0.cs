@@ -373,7 +373,18 @@ internal sealed class Inflater
 
         internal void ReadBytes(byte[] buffer, int offset, int count)
         {
-            int read = stream.Read(buffer, offset, count);
+            int read = 0;
+            while (read < count)
+            {
+                int chunk = stream.Read(buffer, offset + read, count - read);
+                if (chunk <= 0)
+                {
+                    throw new System.IO.EndOfStreamException();
+                }
+
+                read += chunk;
+            }
+
             Position += read << 3;
         }
     }
