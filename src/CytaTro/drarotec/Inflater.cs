@@ -1,3 +1,5 @@
+using CytaTro;
+
 internal sealed class Inflater
 {
     public static void Decompress(System.IO.Stream input, System.IO.Stream output)
@@ -19,7 +21,7 @@ internal sealed class Inflater
     public sealed class Decoder
     {
         private Inflater.BitReader reader;
-        private fnwop huffmanTables;
+        private HuffItems huffmanTables;
         private bool isLastBlock;
         private int storedRemaining;
         private long blockStartBits;
@@ -96,15 +98,15 @@ internal sealed class Inflater
             else if (blockType == 4)
             {
                 storedRemaining = 0;
-                huffmanTables = fnwol.mpihc;
+                huffmanTables = Huffman.fixedTrees;
                 endOfBlock = false;
             }
             else if (blockType == 8)
             {
-                fnwon[] literalLengths, distances;
+                HuffItem[] literalLengths, distances;
                 ReadDynamicTables(reader, out literalLengths, out distances);
                 storedRemaining = 0;
-                huffmanTables = fnwol.yaube(literalLengths, distances);
+                huffmanTables = Huffman.BuildTrees(literalLengths, distances);
                 endOfBlock = false;
             }
 
@@ -138,7 +140,7 @@ internal sealed class Inflater
                 {
                     do
                     {
-                        int symbol = DecodeSymbol(reader, huffmanTables.mpigx);
+                        int symbol = DecodeSymbol(reader, huffmanTables.Lit);
                         endOfBlock = symbol == 256;
                         if (endOfBlock)
                         {
@@ -156,7 +158,7 @@ internal sealed class Inflater
                         if (symbol <= 285)
                         {
                             int length = DecodeLength(reader, symbol);
-                            int distance = DecodeDistance(reader, huffmanTables.mpihi);
+                            int distance = DecodeDistance(reader, huffmanTables.Dist);
                             pendingDistance = distance;
                             pendingLength = length;
                             CopyFromWindow(buffer, ref offset, ref count);
@@ -211,20 +213,20 @@ internal sealed class Inflater
             while (Read(buffer, 0, 1024) > 0);
         }
 
-        private static int DecodeSymbol(Inflater.BitReader reader, fnwoo node)
+        private static int DecodeSymbol(Inflater.BitReader reader, HuffmanTree node)
         {
-            while (node != null && !node.mpigx)
+            while (node != null && !node.HasValue)
             {
-                node = reader.ReadBits(1) > 0 ? node.mpigy : node.mpihj;
+                node = reader.ReadBits(1) > 0 ? node.One : node.Zero;
             }
 
-            return node.mpihi;
+            return node.Value;
         }
 
         private static int DecodeLength(Inflater.BitReader reader, int symbol)
         {
             int baseLength, extraBits;
-            fnwol.yaubh(symbol, out baseLength, out extraBits);
+            Huffman.GetLiteralLengthInfo(symbol, out baseLength, out extraBits);
 
             if (extraBits > 0)
             {
@@ -234,11 +236,11 @@ internal sealed class Inflater
             return baseLength;
         }
 
-        private static int DecodeDistance(Inflater.BitReader reader, fnwoo tree)
+        private static int DecodeDistance(Inflater.BitReader reader, HuffmanTree tree)
         {
             int code = DecodeSymbol(reader, tree);
-            int baseDistance = fnwol.mpihg[code];
-            int extraBits = fnwol.mpihh[code];
+            int baseDistance = Huffman.extraDistBase[code];
+            int extraBits = Huffman.extraDistItems[code];
             if (extraBits <= 0)
             {
                 return baseDistance;
@@ -247,39 +249,39 @@ internal sealed class Inflater
             return baseDistance + reader.ReadBits(extraBits);
         }
 
-        private void ReadDynamicTables(Inflater.BitReader reader, out fnwon[] literalLengths, out fnwon[] distances)
+        private void ReadDynamicTables(Inflater.BitReader reader, out HuffItem[] literalLengths, out HuffItem[] distances)
         {
             int literalCount = reader.ReadBits(5) + 257;
             int distanceCount = reader.ReadBits(5) + 1;
             int codeLengthCount = reader.ReadBits(4) + 4;
-            int[] order = fnwol.mpihd;
+            int[] order = Huffman.codeLengthCodeOrder;
             int[] codeLengthLengths = new int[19];
             for (int i = 0; i < codeLengthCount; i++)
             {
                 codeLengthLengths[order[i]] = reader.ReadBits(3);
             }
 
-            fnwoo codeLengthTree = fnwol.yaubf(fnwol.yaubc(codeLengthLengths));
+            HuffmanTree codeLengthTree = Huffman.ConstructTreeForHuffmanTable(Huffman.BuildHuffmanTable(codeLengthLengths));
             int[] lengths = ReadCodeLengths(reader, codeLengthTree, literalCount + distanceCount);
 
-            literalLengths = new fnwon[literalCount];
+            literalLengths = new HuffItem[literalCount];
             for (int i = 0; i < literalCount; i++)
             {
-                literalLengths[i].mpihi = lengths[i];
+                literalLengths[i].BitLength = lengths[i];
             }
 
-            fnwol.yaubd(literalLengths);
+            Huffman.AssignCanonicalCodes(literalLengths);
 
-            distances = new fnwon[distanceCount];
+            distances = new HuffItem[distanceCount];
             for (int i = 0; i < distanceCount; i++)
             {
-                distances[i].mpihi = lengths[i + literalCount];
+                distances[i].BitLength = lengths[i + literalCount];
             }
 
-            fnwol.yaubd(distances);
+            Huffman.AssignCanonicalCodes(distances);
         }
 
-        private static int[] ReadCodeLengths(Inflater.BitReader reader, fnwoo tree, int count)
+        private static int[] ReadCodeLengths(Inflater.BitReader reader, HuffmanTree tree, int count)
         {
             int[] lengths = new int[count];
             for (int index = 0; index < count; index++)
