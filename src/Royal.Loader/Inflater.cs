@@ -4,7 +4,7 @@ using CytaTro;
 
 internal sealed class Inflater
 {
-	public static void Inflate(System.IO.Stream input, System.IO.Stream output)
+	public static void Inflate(Stream input, Stream output)
 	{
 		byte[] buffer = new byte[4096];
 		Inflater.Decoder decoder = new Inflater.Decoder(input);
@@ -45,7 +45,7 @@ internal sealed class Inflater
 
 		private bool endOfBlock;
 
-		public Decoder(System.IO.Stream input)
+		public Decoder(Stream input)
 		{
 			this.reader = new Inflater.BitReader(input);
 		}
@@ -191,9 +191,9 @@ internal sealed class Inflater
 
 		public bool Skip(int count)
 		{
-			byte[] array = new byte[1024];
+			byte[] buffer = new byte[1024];
 			int read;
-			while (count > 0 && (read = this.Read(array, 0, Math.Min(1024, count))) > 0)
+			while (count > 0 && (read = this.Read(buffer, 0, Math.Min(1024, count))) > 0)
 			{
 				count -= read;
 			}
@@ -202,11 +202,11 @@ internal sealed class Inflater
 
 		public void Drain()
 		{
-			byte[] array = new byte[1024];
+			byte[] buffer = new byte[1024];
 			do
 			{
 			}
-			while (this.Read(array, 0, 1024) > 0);
+			while (this.Read(buffer, 0, 1024) > 0);
 		}
 
 		private static int DecodeSymbol(Inflater.BitReader reader, HuffmanTree node)
@@ -245,27 +245,27 @@ internal sealed class Inflater
 
 		private void ReadDynamicLengths(Inflater.BitReader reader, out HuffItem[] literalLengths, out HuffItem[] distances)
 		{
-			int count = reader.ReadBits(5) + 257;
-			int num = reader.ReadBits(5) + 1;
-			int num2 = reader.ReadBits(4) + 4;
+			int literalCount = reader.ReadBits(5) + 257;
+			int distanceCount = reader.ReadBits(5) + 1;
+			int codeLengthCount = reader.ReadBits(4) + 4;
 			int[] order = Huffman.codeLengthCodeOrder;
-			int[] array = new int[19];
-			for (int i = 0; i < num2; i++)
+			int[] codeLengthLengths = new int[19];
+			for (int i = 0; i < codeLengthCount; i++)
 			{
-				array[order[i]] = reader.ReadBits(3);
+				codeLengthLengths[order[i]] = reader.ReadBits(3);
 			}
-			HuffmanTree codeLengthTree = Huffman.ConstructTreeForHuffmanTable(Huffman.BuildHuffmanTable(array));
-			int[] array2 = Decoder.ReadCodeLengths(reader, codeLengthTree, count + num);
-			literalLengths = new HuffItem[count];
-			for (int i = 0; i < count; i++)
+			HuffmanTree codeLengthTree = Huffman.ConstructTreeForHuffmanTable(Huffman.BuildHuffmanTable(codeLengthLengths));
+			int[] lengths = Decoder.ReadCodeLengths(reader, codeLengthTree, literalCount + distanceCount);
+			literalLengths = new HuffItem[literalCount];
+			for (int i = 0; i < literalCount; i++)
 			{
-				literalLengths[i].BitLength = array2[i];
+				literalLengths[i].BitLength = lengths[i];
 			}
 			Huffman.AssignCanonicalCodes(literalLengths);
-			distances = new HuffItem[num];
-			for (int i = 0; i < num; i++)
+			distances = new HuffItem[distanceCount];
+			for (int i = 0; i < distanceCount; i++)
 			{
-				distances[i].BitLength = array2[i + count];
+				distances[i].BitLength = lengths[i + literalCount];
 			}
 			Huffman.AssignCanonicalCodes(distances);
 		}
@@ -316,16 +316,16 @@ internal sealed class Inflater
 
 		private int bitCount;
 
-		private System.IO.Stream stream;
+		private Stream stream;
 
-		internal BitReader(System.IO.Stream input)
+		internal BitReader(Stream input)
 		{
 			this.stream = input;
 		}
 
 		internal int ReadBits(int count)
 		{
-			this.Position += (long)count;
+			this.Position += count;
 			for (int missing = count - (this.bitCount - this.bitOffset); missing > 0; missing -= 8)
 			{
 				this.bitBuffer |= checked((uint)this.stream.ReadByte()) << this.bitCount;
@@ -353,7 +353,7 @@ internal sealed class Inflater
 		{
 			if (this.bitOffset != this.bitCount)
 			{
-				this.Position += (long)(this.bitCount - this.bitOffset);
+				this.Position += this.bitCount - this.bitOffset;
 			}
 			this.bitOffset = 0;
 			this.bitCount = 0;
@@ -362,17 +362,17 @@ internal sealed class Inflater
 
 		internal void ReadBytes(byte[] buffer, int offset, int count)
 		{
-			int num = 0;
-			while (num < count)
+			int read = 0;
+			while (read < count)
 			{
-				int chunk = this.stream.Read(buffer, offset + num, count - num);
+				int chunk = this.stream.Read(buffer, offset + read, count - read);
 				if (chunk <= 0)
 				{
 					throw new EndOfStreamException();
 				}
-				num += chunk;
+				read += chunk;
 			}
-			this.Position += (long)(num << 3);
+			this.Position += read << 3;
 		}
 	}
 
@@ -404,10 +404,10 @@ internal sealed class Inflater
 
 		internal void Write(byte[] source, int offset, int count)
 		{
-			this.Total += (long)count;
+			this.Total += count;
 			if (count >= this.Size)
 			{
-				System.Array.Copy(source, offset + count - this.Size, this.buffer, 0, this.Size);
+				Array.Copy(source, offset + count - this.Size, this.buffer, 0, this.Size);
 				this.position = 0;
 				return;
 			}
@@ -415,12 +415,12 @@ internal sealed class Inflater
 			{
 				int first = this.Size - this.position;
 				int second = this.position + count - this.Size;
-				System.Array.Copy(source, offset, this.buffer, this.position, first);
-				System.Array.Copy(source, offset + first, this.buffer, 0, second);
+				Array.Copy(source, offset, this.buffer, this.position, first);
+				Array.Copy(source, offset + first, this.buffer, 0, second);
 				this.position = second;
 				return;
 			}
-			System.Array.Copy(source, offset, this.buffer, this.position, count);
+			Array.Copy(source, offset, this.buffer, this.position, count);
 			this.position += count;
 			if (this.position == this.Size)
 			{
@@ -430,23 +430,23 @@ internal sealed class Inflater
 
 		internal byte[] Read(int distance, int length)
 		{
-			byte[] array = new byte[length];
+			byte[] result = new byte[length];
 			if (this.position >= distance)
 			{
-				System.Array.Copy(this.buffer, this.position - distance, array, 0, length);
-				return array;
+				Array.Copy(this.buffer, this.position - distance, result, 0, length);
+				return result;
 			}
 			int wrapped = distance - this.position;
 			if (wrapped >= length)
 			{
-				System.Array.Copy(this.buffer, this.Size - wrapped, array, 0, length);
+				Array.Copy(this.buffer, this.Size - wrapped, result, 0, length);
 			}
 			else
 			{
-				System.Array.Copy(this.buffer, this.Size - wrapped, array, 0, wrapped);
-				System.Array.Copy(this.buffer, 0, array, wrapped, length - wrapped);
+				Array.Copy(this.buffer, this.Size - wrapped, result, 0, wrapped);
+				Array.Copy(this.buffer, 0, result, wrapped, length - wrapped);
 			}
-			return array;
+			return result;
 		}
 	}
 }
