@@ -23,10 +23,9 @@ namespace CytaTro.Server.DraroTec
                 }
                 else
                 {
-                    XmlSerializer tempSerializer = null;
-                    tempSerializer = new XmlSerializer(type, new Type[] { typeof(string[]) });
-                    _serializers.TryAdd(type, tempSerializer);
-                    return tempSerializer;
+                    XmlSerializer serializer = new XmlSerializer(type, new Type[] { typeof(string[]) });
+                    _serializers.TryAdd(type, serializer);
+                    return serializer;
                 }
             }
         }

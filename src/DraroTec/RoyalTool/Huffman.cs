@@ -140,17 +140,17 @@ namespace CytaTro
             }
 
             // Get the number of codes per Huffman code bit length (with canonical compression)
-            int[] cbl = new int[max + 1];
+            int[] bitLengthCounts = new int[max + 1];
             for (int i = 0; i < items.Length; ++i)
-                ++cbl[items[i].BitLength];
+                ++bitLengthCounts[items[i].BitLength];
 
             // Compute first values to know where canonical huffman codes start
             int code = 0;
             int[] firstValues = new int[max + 1];
-            cbl[0] = 0;
+            bitLengthCounts[0] = 0;
             for (int bits = 1; bits <= max; ++bits)
             {
-                code = (code + cbl[bits - 1]) << 1;
+                code = (code + bitLengthCounts[bits - 1]) << 1;
                 firstValues[bits] = code;
             }
 
@@ -168,10 +168,10 @@ namespace CytaTro
 
         internal static HuffItems BuildTrees(HuffItem[] litItems, HuffItem[] distItems)
         {
-            HuffItems is0 = new HuffItems();
-            is0.Lit = ConstructTreeForHuffmanTable(litItems);
-            is0.Dist = ConstructTreeForHuffmanTable(distItems);
-            return is0;
+            HuffItems trees = new HuffItems();
+            trees.Lit = ConstructTreeForHuffmanTable(litItems);
+            trees.Dist = ConstructTreeForHuffmanTable(distItems);
+            return trees;
         }
 
         internal static HuffmanTree ConstructTreeForHuffmanTable(HuffItem[] items)
