@@ -352,14 +352,14 @@ namespace CytaTro.UpdateHandling
             {
                 _webClient.DownloadFileCompleted += OnDownloadFileCompleted;
                 _webClient.DownloadProgressChanged += OnDownloadProgressChanged;
-                string text;
+                string tempFileLocation;
                 try
                 {
                     var address = new System.Uri(DownloadVersionInfo.DownloadUrlMsi);
-                    text = SpecialFolders.GetAppDirectory().NullTrim() + Path.GetFileName(address.LocalPath);
-                    text = text.Replace(".msi", ".tmp");
-                    _webClient.DownloadFileAsync(address, text);
-                    DownloadFileLocation = text;
+                    tempFileLocation = SpecialFolders.GetAppDirectory().NullTrim() + Path.GetFileName(address.LocalPath);
+                    tempFileLocation = tempFileLocation.Replace(".msi", ".tmp");
+                    _webClient.DownloadFileAsync(address, tempFileLocation);
+                    DownloadFileLocation = tempFileLocation;
                     return;
                 }
                 catch (Exception lastException)
@@ -408,15 +408,15 @@ namespace CytaTro.UpdateHandling
                 return;
             }
             var address = new System.Uri(DownloadVersionInfo.DownloadUrlMsi);
-            var text = SpecialFolders.GetAppDirectory().NullTrim() + Path.GetFileName(address.LocalPath);
-            var text2 = text.Replace(".msi", ".tmp");
+            var fileLocation = SpecialFolders.GetAppDirectory().NullTrim() + Path.GetFileName(address.LocalPath);
+            var tempFileLocation = fileLocation.Replace(".msi", ".tmp");
             try
             {
-                if (File.Exists(text))
+                if (File.Exists(fileLocation))
                 {
-                    File.Delete(text);
+                    File.Delete(fileLocation);
                 }
-                File.Move(text2, text);
+                File.Move(tempFileLocation, fileLocation);
             }
             catch (Exception lastException)
             {
@@ -426,7 +426,7 @@ namespace CytaTro.UpdateHandling
                 DownloadVersionInfo = null;
                 return;
             }
-            DownloadFileLocation = text;
+            DownloadFileLocation = fileLocation;
             DownloadVersionInfo.LastException = null;
             this.UpdateDownloadCompleted?.Invoke(this, new UpdateEventArgs(DownloadVersionInfo));
         }
@@ -441,9 +441,9 @@ namespace CytaTro.UpdateHandling
             {
                 return path;
             }
-            var text = Path.GetExtension(path);
+            var extension = Path.GetExtension(path);
             suffix = suffix.NullTrim();
-            return !string.IsNullOrEmpty(text) ? path.Substring(0, path.Length - text.Length) + suffix + text : path + suffix;
+            return !string.IsNullOrEmpty(extension) ? path.Substring(0, path.Length - extension.Length) + suffix + extension : path + suffix;
         }
     }
 }

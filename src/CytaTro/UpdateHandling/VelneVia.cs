@@ -116,8 +116,8 @@ namespace CytaTro.UpdateHandling
             }
 
             var version = new Version(versionInfo.Major, versionInfo.Minor, versionInfo.Build, versionInfo.MinorRevision);
-            var version2 = new Version(betaVersionInfo.Major, betaVersionInfo.Minor, betaVersionInfo.Build, betaVersionInfo.MinorRevision);
-            return version2.CompareTo(version) > 0;
+            var betaVersion = new Version(betaVersionInfo.Major, betaVersionInfo.Minor, betaVersionInfo.Build, betaVersionInfo.MinorRevision);
+            return betaVersion.CompareTo(version) > 0;
         }
 
         public static bool IsBetaBuild(VelneVia versionInfo)
@@ -189,8 +189,8 @@ namespace CytaTro.UpdateHandling
                 return "{0}.{1} Beta {2}".FormatWith(versionInfo.Major, versionInfo.Minor, versionInfo.Build);
             }
 
-            var num = versionInfo.Build - 1000;
-            return num != 0 ? "{0}.{1}.{2} Stable".FormatWith(versionInfo.Major, versionInfo.Minor, num) : "{0}.{1} Stable".FormatWith(versionInfo.Major, versionInfo.Minor);
+            var patch = versionInfo.Build - 1000;
+            return patch != 0 ? "{0}.{1}.{2} Stable".FormatWith(versionInfo.Major, versionInfo.Minor, patch) : "{0}.{1} Stable".FormatWith(versionInfo.Major, versionInfo.Minor);
         }
 
         public static long GetFullAvailableVersion(string versionString)
@@ -203,10 +203,9 @@ namespace CytaTro.UpdateHandling
             return downloadUrl.ToLowerInvariant().Replace("dradavikinstaller_", "dradavik_").Replace(".msi", ".zip");
         }
 
-        private static byte[] StringToUtf8ByteArray(string pXmlString)
+        private static byte[] StringToUtf8ByteArray(string xmlString)
         {
-            var uTF8Encoding = new UTF8Encoding();
-            return uTF8Encoding.GetBytes(pXmlString);
+            return new UTF8Encoding().GetBytes(xmlString);
         }
     }
 }
