@@ -222,8 +222,8 @@ namespace CytaTro.Server.DraroTec
         public override String ToString()
         {
            
-            String indent = StringTable.Get(1724);
-            return ToString(indent);
+            String offset = StringTable.Get(1724);
+            return ToString(offset);
         }
 
         public Dictionary<string, string> ToData()
@@ -275,8 +275,8 @@ namespace CytaTro.Server.DraroTec
             dict.Add(StringTable.Get(541), GatewayUseCompression.ToString());
             dict.Add(StringTable.Get(524), GatewayKeyLength.ToString());
 
-            String lstRepr = String.Join(StringTable.Get(566), LocalHostRepresentations);
-            dict.Add(StringTable.Get(564), lstRepr);
+            String localHostRepresentations = String.Join(StringTable.Get(566), LocalHostRepresentations);
+            dict.Add(StringTable.Get(564), localHostRepresentations);
             dict.Add(StringTable.Get(733), GatewayOnlyAllowDradaVikAsClient.ToString());
             dict.Add(StringTable.Get(765), GatewayTimeout.ToString());
             dict.Add(StringTable.Get(748), GatewayMaxConnections.ToString());
@@ -386,8 +386,8 @@ namespace CytaTro.Server.DraroTec
 
         public String RemovePreamble(String str)
         {
-            Byte[] bOrderMark = Encoding.UTF8.GetPreamble();
-            string zeroWidthNoBreakSpace= Encoding.UTF8.GetString(bOrderMark, 0, bOrderMark.Length);
+            Byte[] byteOrderMark = Encoding.UTF8.GetPreamble();
+            string zeroWidthNoBreakSpace= Encoding.UTF8.GetString(byteOrderMark, 0, byteOrderMark.Length);
             if (!string.IsNullOrEmpty(str) && str.StartsWith(zeroWidthNoBreakSpace, StringComparison.Ordinal))
             {
                 return str.Remove(0, zeroWidthNoBreakSpace.Length);
