@@ -27,14 +27,14 @@ namespace CytaTro.Server.DraroTec
 
         public string GatewayUsername { get; set; }
 
-        [OverwriteValue("[hidden]")]
+        [OverwriteValue(HiddenText)]
         public string GatewayPassword { get; set; }
 
         public string DestinationHostnames { get; set; }
 
         public string DestinationUsername { get; set; }
 
-        [OverwriteValue("[hidden]")]
+        [OverwriteValue(HiddenText)]
         public string DestinationPassword { get; set; }
 
         public string ManagementModuleID { get; set; }
