@@ -128,7 +128,7 @@ namespace CytaTro.Server.DraroTec
                 request.EndpointHost = this.EndpointHost;
                 request.RequestUserName = this.RequestUserName;
                 request.EndpointUsername = this.EndpointUsername;
-                request.ContractVersion = 2;
+                request.ContractVersion = DraroTecRequest.AssemblyContractVersion;
                 request.RequestModuleID = this.ModuleID;
                 request.EndpointPassword = this.EndpointPassword;
                 request.RequestMethodName = string.Empty;
@@ -420,20 +420,20 @@ namespace CytaTro.Server.DraroTec
             args.MethodUrl = this.settingResolver.ProcessArgument(args.MethodUrl, this.ManagementEndpoint);
             args.ServerUrls = this.settingResolver.ProcessArgument(args.ServerUrls, this.ManagementEndpoint);
 
-            var rs = this.MGService;
+            var service = this.MGService;
             if (!string.IsNullOrWhiteSpace(proxyUsername))
             {
                 args.RequestUserName = this.settingResolver.ProcessArgument(proxyUsername, this.Connection);
             }
 
-            rs.RequestSent += this.Request_OnRequestSent;
-            rs.RequestRetrieved += this.Request_OnRequestRetrieved;
+            service.RequestSent += this.Request_OnRequestSent;
+            service.RequestRetrieved += this.Request_OnRequestRetrieved;
 
             if (proxyRequest && this.ExecuteLocally == null)
             {
                 throw new Exception("Error: Proxy request to executed locally requires the ExecuteLocally event to be set and must be handled.");
             }
-            rs.ExecuteOnLocalService += this.Request_ExecuteLocally;
+            service.ExecuteOnLocalService += this.Request_ExecuteLocally;
 
             args.IsProxyRequest = proxyRequest;
             args.CountOpenCall = countOpenCall;
@@ -447,7 +447,7 @@ namespace CytaTro.Server.DraroTec
                 }
             }
 
-            return rs.Execute(args, execMode);
+            return service.Execute(args, execMode);
         }
 
         /// <summary>
@@ -482,7 +482,7 @@ namespace CytaTro.Server.DraroTec
         /// </summary>
         public static bool IsOlderContractVersion(DraroTecResponse response)
         {
-            return response.ContractVersion < 2 || response.ContractVersion == 0;
+            return response.ContractVersion < DraroTecRequest.AssemblyContractVersion || response.ContractVersion == 0;
         }
 
         private void Request_ExecuteLocally(object sender, DraroTecEventArgs e)
