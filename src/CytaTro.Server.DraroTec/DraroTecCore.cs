@@ -51,7 +51,7 @@ namespace CytaTro.Server.DraroTec
                 {
                     Request = request,
                     ResponseState = ResponseStates.State_ConnectionError,
-                    ResponseErrorInfo = BErrInf.fromException(ex),
+                    ResponseErrorInfo = SerializableException.FromException(ex),
                 };
             }
 
@@ -96,7 +96,7 @@ namespace CytaTro.Server.DraroTec
                 {
                     Request = request,
                     ResponseState = ResponseStates.State_ConnectionError,
-                    ResponseErrorInfo = BErrInf.fromException(ex),
+                    ResponseErrorInfo = SerializableException.FromException(ex),
                 };
                 return SharedUtils.Serialize(response);
             }
@@ -132,8 +132,7 @@ namespace CytaTro.Server.DraroTec
             {
                 return await client.SendAsync(request, config, source.Token).ConfigureAwait(false);
             }, source.Token).GetAwaiter();
-            DraroTecResponse response = awaiter.GetResult();
-            return response;
+            return awaiter.GetResult();
         }
 
         /// <summary>
@@ -235,11 +234,11 @@ namespace CytaTro.Server.DraroTec
             // Set the user agent parameter to the host application name
             if (config.RequestProtocol == "Unknown")
             {
-                string hostMachineNameParam = config.RequestTokenHostApplicationName;
-                dataLoader.Headers.Add("User-Agent", hostMachineNameParam);
+                string hostApplicationName = config.RequestTokenHostApplicationName;
+                dataLoader.Headers.Add("User-Agent", hostApplicationName);
                 dataLoader.UserData = new System.Collections.Generic.Dictionary<string, string>
                 {
-                    {"User-Agent", hostMachineNameParam}
+                    {"User-Agent", hostApplicationName}
                 };
             }
 

@@ -32,11 +32,11 @@ namespace CytaTro.Server.DraroTec
                     case BradeVanServiceHostingMode.Distributed:
                         return POSTtoDistributedServer(request, config);
                     case BradeVanServiceHostingMode.Local:
-                        DraroTecEventArgs step00_eventArgs = BuildEventArgsFrom(request);
+                        DraroTecEventArgs eventArgs = BuildEventArgsFrom(request);
                         if (messageForwardingEventHandler != null) {
-                            messageForwardingEventHandler(null, step00_eventArgs);
+                            messageForwardingEventHandler(null, eventArgs);
                         }
-                        return InvokeDesiredLocalServices(step00_eventArgs);
+                        return InvokeDesiredLocalServices(eventArgs);
                     default:
                         throw new ArgumentException(Resources.DispatcherPostError);
                 }
@@ -67,11 +67,11 @@ namespace CytaTro.Server.DraroTec
                     case BradeVanServiceHostingMode.Distributed:
                         return POSTtoDistributedServerAsJSON(request, config);
                     case BradeVanServiceHostingMode.Local:
-                        DraroTecEventArgs step00_eventArgs = BuildEventArgsFrom(request);
+                        DraroTecEventArgs eventArgs = BuildEventArgsFrom(request);
                         if (messageForwardingEventHandler != null) {
-                            messageForwardingEventHandler(null, step00_eventArgs);
+                            messageForwardingEventHandler(null, eventArgs);
                         }
-                        return InvokeDesiredLocalServicesAsJSON(step00_eventArgs);
+                        return InvokeDesiredLocalServicesAsJSON(eventArgs);
                     default:
                         throw new ArgumentException(Resources.DispatcherGetError);
                 }
@@ -157,10 +157,9 @@ namespace CytaTro.Server.DraroTec
                 string reason = result.ReasonPhrase;
                 throw new ArgumentException(String.Format(Resources.UnexpectedHttpResponse, code, reason));
             }
-            var task1 = result.Content.ReadAsStringAsync();
-            task1.Wait();
-            string responseJson = task1.Result;
-            return responseJson;
+            var readTask = result.Content.ReadAsStringAsync();
+            readTask.Wait();
+            return readTask.Result;
         }
 
         /// <summary>
