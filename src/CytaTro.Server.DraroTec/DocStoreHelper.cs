@@ -214,8 +214,8 @@ namespace CytaTro.Server.DraroTec
 
       try
       {
-        RUDataTable dtrows = e.Response.Arguments.ElementAt(0).Value.Table;
-        if (dtrows.Rows.Count == 0)
+        RUDataTable documentTable = e.Response.Arguments.ElementAt(0).Value.Table;
+        if (documentTable.Rows.Count == 0)
         {
           args.Error = new DocStoreException("No documents saved with connection's account", true);
           if (DocumentListReceived != null)
@@ -227,7 +227,7 @@ namespace CytaTro.Server.DraroTec
 
         Guid mfaSession = Guid.Parse(e.Request.Arguments[StoreArgumentKeys.Authentication.MfaSession]);
 
-        foreach (RUDataRow row in dtrows.Rows)
+        foreach (RUDataRow row in documentTable.Rows)
         {
           DateTime dateTime = row.Row[3] is DateTime ? (DateTime)row.Row[3] : DateTime.Parse(row.Row[3].ToString(), CultureInfo.InvariantCulture);
 
@@ -363,15 +363,15 @@ namespace CytaTro.Server.DraroTec
         }
 
         // No state errors, read received arguments - return values.
-        RUDataTable dtrows = e.Response.Arguments.ElementAt(0).Value.Table;
+        RUDataTable documentTable = e.Response.Arguments.ElementAt(0).Value.Table;
 
 
         args.Entries.Add(new DocStoreEntry()
         {
-          DocumentId = Guid.Parse(dtrows.Rows[0][0].ToString()),
-          OriginalName = dtrows.Rows[0][1].ToString(),
-          RdlData = dtrows.Rows[0][2].ToString(),
-          DocumentModified = DateTime.Parse(dtrows.Rows[0][3].ToString()),
+          DocumentId = Guid.Parse(documentTable.Rows[0][0].ToString()),
+          OriginalName = documentTable.Rows[0][1].ToString(),
+          RdlData = documentTable.Rows[0][2].ToString(),
+          DocumentModified = DateTime.Parse(documentTable.Rows[0][3].ToString()),
           MfaSession = userId,
           Action = action,
           WithWarnings = withWarnings
