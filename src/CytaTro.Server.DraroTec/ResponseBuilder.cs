@@ -32,10 +32,10 @@ namespace CytaTro.Server.DraroTec
 
         public void AddResultTableColumn(string ColumnName, string ColumnDatabaseIdentifier, Type ColumnType, Boolean IsStandard = true, Boolean IsRequired = false)
         {
-            var tempColumn = new RUDataColumn(ColumnName, ColumnDatabaseIdentifier, ColumnType, IsStandard);
-            tempColumn.IsRequired = IsRequired;
+            var column = new RUDataColumn(ColumnName, ColumnDatabaseIdentifier, ColumnType, IsStandard);
+            column.IsRequired = IsRequired;
 
-            this.AddResultTableColumn(tempColumn);
+            this.AddResultTableColumn(column);
         }
 
         public void AddResultTableColumn(RUDataColumn ColumnToAdd)
