@@ -34,6 +34,7 @@ namespace DraroTec.Core.Tests
         public void SettingsAreListedAsTextDataAndXml()
         {
             var settings = NewSettings();
+            settings.LogDirectory = "R&D <logs>";
             string guid = Guid.NewGuid().ToString();
             Assert.Equal(BradeVanConfigBase.uninitializedInstallationID, settings.DraroTecInstallationGUID);
             settings.DraroTecInstallationGUID = guid;
@@ -57,6 +58,8 @@ namespace DraroTec.Core.Tests
             Assert.Equal("proxy.example", xml.Element("ProxyServer").Value);
             Assert.Equal("True", xml.Element("DocumentStoreMigrationTask1Done").Value);
             Assert.Equal("False", xml.Element("DocumentStoreACLEnabled").Value);
+            Assert.Single(xml.Elements("DocumentStoreNumberOfBackups"));
+            Assert.Equal("R&D <logs>", xml.Element("LogDirectory").Value);
 
             Assert.NotEqual(Guid.Empty, BradeVanConfigBase.APP_ID);
             Assert.NotEqual(BradeVanConfigBase.APP_ID, BradeVanConfigBase.CONFIG_TOOL_APP_ID);

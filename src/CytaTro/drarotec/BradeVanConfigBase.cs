@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -306,59 +307,59 @@ namespace CytaTro.Server.DraroTec
             sb.Append(string.Concat(StringTable.Get(63), DraroTecInstallationGUID, StringTable.Get(33)));
             sb.Append(string.Format(StringTable.Get(192), ManagementEndpointEnabled));
 
-            sb.Append(string.Concat(StringTable.Get(135), IPAddress, StringTable.Get(187)));
+            sb.Append(string.Concat(StringTable.Get(135), SecurityElement.Escape(IPAddress), StringTable.Get(187)));
             sb.Append(string.Format(StringTable.Get(172), Port));
 
 
             String certThumbPrintValue = !UseSSL ? StringTable.Get(338) : CertThumbPrint ?? "";
-            sb.Append(string.Concat(StringTable.Get(349), certThumbPrintValue, StringTable.Get(332)));
+            sb.Append(string.Concat(StringTable.Get(349), SecurityElement.Escape(certThumbPrintValue), StringTable.Get(332)));
 
             sb.Append(string.Format(StringTable.Get(322), UseCompression));
             sb.Append(string.Format(StringTable.Get(287), LogLevel));
             sb.Append(string.Format(StringTable.Get(312), Authentication));
             sb.Append(string.Format(StringTable.Get(467), AuthenticationCachingTime));
-            sb.Append(string.Concat(StringTable.Get(488), LogDirectory, StringTable.Get(402)));
-            sb.Append(string.Concat(StringTable.Get(445), LogFileName, StringTable.Get(420)));
-            sb.Append(string.Concat(StringTable.Get(3660), LogSeparator, StringTable.Get(3704)));
+            sb.Append(string.Concat(StringTable.Get(488), SecurityElement.Escape(LogDirectory), StringTable.Get(402)));
+            sb.Append(string.Concat(StringTable.Get(445), SecurityElement.Escape(LogFileName), StringTable.Get(420)));
+            sb.Append(string.Concat(StringTable.Get(3660), SecurityElement.Escape(LogSeparator), StringTable.Get(3704)));
             sb.Append(string.Format(StringTable.Get(3685), FileLog_Enabled));
             sb.Append(string.Format(StringTable.Get(3642), FileLog_LogLevel));
-            sb.Append(string.Concat(StringTable.Get(3793), FileLog_LogDirectory, StringTable.Get(3834)));
+            sb.Append(string.Concat(StringTable.Get(3793), SecurityElement.Escape(FileLog_LogDirectory), StringTable.Get(3834)));
             sb.Append(string.Format(StringTable.Get(3812), EventLog_Enabled));
             sb.Append(string.Format(StringTable.Get(3713), EventLog_LogLevel));
-            sb.Append(string.Concat(StringTable.Get(3928), EventLog_Separator, StringTable.Get(3912)));
+            sb.Append(string.Concat(StringTable.Get(3928), SecurityElement.Escape(EventLog_Separator), StringTable.Get(3912)));
             sb.Append(string.Format(StringTable.Get(3961), SysLog_Protocol));
             sb.Append(string.Format(StringTable.Get(3864), SysLog_Port));
             sb.Append(string.Format(StringTable.Get(3891), SysLog_Facility));
             sb.Append(string.Format(StringTable.Get(4042), SysLog_Severity));
             sb.Append(string.Format(StringTable.Get(3985), FullRequestResponseLogging));
-            sb.Append(string.Concat(StringTable.Get(3154), FullRequestResponseLogDirectory, StringTable.Get(3184)));
+            sb.Append(string.Concat(StringTable.Get(3154), SecurityElement.Escape(FullRequestResponseLogDirectory), StringTable.Get(3184)));
             sb.Append(string.Format(StringTable.Get(3087), CheckForUpdates));
             sb.Append(string.Format(StringTable.Get(3110), CheckForUpdatesIncludeBetaVersions));
             sb.Append(string.Format(StringTable.Get(3227), UseProxy));
-            sb.Append(string.Format(StringTable.Get(3200), ProxySettings.Hostname));
+            sb.Append(string.Format(StringTable.Get(3200), SecurityElement.Escape(ProxySettings.Hostname)));
             sb.Append(string.Format(StringTable.Get(3235), ProxySettings.Port));
-            sb.Append(string.Concat(StringTable.Get(3434), ProxySettings.Username, StringTable.Get(3347)));
+            sb.Append(string.Concat(StringTable.Get(3434), SecurityElement.Escape(ProxySettings.Username), StringTable.Get(3347)));
             sb.Append(StringTable.Get(3385));
 
             sb.Append(string.Format(StringTable.Get(3574), VersionToSkip));
-            sb.Append(string.Concat(StringTable.Get(3477), WorkerAccountSettings.Username, StringTable.Get(3506)));
+            sb.Append(string.Concat(StringTable.Get(3477), SecurityElement.Escape(WorkerAccountSettings.Username), StringTable.Get(3506)));
             sb.Append(StringTable.Get(2640));
 
-            sb.Append(string.Concat(StringTable.Get(2561), UserInterfaceLanguage, StringTable.Get(2601)));
+            sb.Append(string.Concat(StringTable.Get(2561), SecurityElement.Escape(UserInterfaceLanguage), StringTable.Get(2601)));
             sb.Append(string.Format(StringTable.Get(2766), BlockIPsAfterUnsuccessfulLogins));
             sb.Append(string.Format(StringTable.Get(2697), BlockIPsBlockingTimeOfIPs));
             sb.Append(string.Format(StringTable.Get(2892), BlockIPsNumberOfLoginAttempts));
             sb.Append(string.Format(StringTable.Get(2827), BlockIPsFailedLoginsTimeFrame));
             sb.Append(string.Format(StringTable.Get(3014), V2CertificateUpgradeDone));
-            sb.Append(string.Concat(StringTable.Get(2959), SysLog_Target, StringTable.Get(3002)));
+            sb.Append(string.Concat(StringTable.Get(2959), SecurityElement.Escape(SysLog_Target), StringTable.Get(3002)));
             sb.Append(string.Format(StringTable.Get(2982), GatewayImplementation));
             sb.Append(string.Format(StringTable.Get(2121), GatewayEnabled));
-            sb.Append(string.Concat(StringTable.Get(2068), GatewayIPAddress, StringTable.Get(2049)));
+            sb.Append(string.Concat(StringTable.Get(2068), SecurityElement.Escape(GatewayIPAddress), StringTable.Get(2049)));
             sb.Append(string.Format(StringTable.Get(2091), GatewayPort));
             sb.Append(string.Format(StringTable.Get(2240), GatewayUseCompression));
             sb.Append(string.Format(StringTable.Get(2205), GatewayKeyLength));
             sb.Append(StringTable.Get(2216));
-            sb.Append(String.Join(StringTable.Get(2380), LocalHostRepresentations));
+            sb.Append(SecurityElement.Escape(String.Join(StringTable.Get(2380), LocalHostRepresentations)));
             sb.Append(StringTable.Get(2378));
             sb.Append(string.Format(StringTable.Get(2415), GatewayOnlyAllowDradaVikAsClient));
             sb.Append(string.Format(StringTable.Get(2342), GatewayTimeout));
@@ -368,12 +369,11 @@ namespace CytaTro.Server.DraroTec
             sb.Append(string.Format(StringTable.Get(5632), GatewayNumberOfLoginAttempts));
             sb.Append(string.Format(StringTable.Get(5825), GatewayFailedLoginsTimeFrame));
             sb.Append(string.Format(StringTable.Get(5814), DocumentStoreEnabled));
-            sb.Append(string.Concat(StringTable.Get(5959), DocumentStoreRootFolder, StringTable.Get(5997)));
+            sb.Append(string.Concat(StringTable.Get(5959), SecurityElement.Escape(DocumentStoreRootFolder), StringTable.Get(5997)));
             sb.Append(string.Format(StringTable.Get(5904), DocumentStoreNumberOfBackups));
             sb.Append(string.Format(StringTable.Get(6097), DocumentStoreACLEnabled));
             sb.Append(string.Format(StringTable.Get(6040), DocumentStoreMFAMode));
             sb.Append(string.Format(StringTable.Get(6057), DocumentStoreMigrationTask1Done));
-            sb.Append(string.Format(StringTable.Get(5904), DocumentStoreNumberOfBackups));
             sb.Append(string.Format(StringTable.Get(5216), MFAEnabled_GenericTOTPAuthenticator));
             sb.Append(string.Format(StringTable.Get(5331), MFAEnabled_Yubikey));
             sb.Append(string.Format(StringTable.Get(5348), MFAEnabled_Duo));
