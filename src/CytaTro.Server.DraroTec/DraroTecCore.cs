@@ -127,7 +127,7 @@ namespace CytaTro.Server.DraroTec
                 throw new InvalidOperationException("no client registered for the provider");
 
             // Run the client operation with a timeout
-            var source = new System.Threading.CancellationTokenSource(TimeSpan.FromMilliseconds(request.RequestTimeoutMilliseconds));
+            using var source = new System.Threading.CancellationTokenSource(TimeSpan.FromMilliseconds(request.RequestTimeoutMilliseconds));
             var awaiter = System.Threading.Tasks.Task.Run(async () =>
             {
                 return await client.SendAsync(request, config, source.Token).ConfigureAwait(false);
@@ -164,7 +164,7 @@ namespace CytaTro.Server.DraroTec
                 (request.RequestHostUserName + ":" + request.RequestHostUserPass)));
             msg.Content = new System.Net.Http.StringContent(serializedRequest);
             msg.Content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("application/rme-json");
-            if (config.RequestProtocol == "unknown")
+            if (string.Equals(config.RequestProtocol, "Unknown", StringComparison.OrdinalIgnoreCase))
                 msg.Headers.Add("User-Agent", config.RequestTokenHostApplicationName);
 
             byte[] bytes = new System.Text.UTF8Encoding().GetBytes(serializedRequest);
@@ -197,7 +197,7 @@ namespace CytaTro.Server.DraroTec
                 httpClientHandler.AutomaticDecompression = System.Net.DecompressionMethods.Deflate | System.Net.DecompressionMethods.GZip;
             System.Net.Http.HttpClient client = new System.Net.Http.HttpClient(httpClientHandler);
             client.DefaultRequestHeaders.Add("Connection", "keep-alive");
-            client.DefaultRequestHeaders.Add("Accepts", "application/rme-json");
+            client.DefaultRequestHeaders.Add("Accept", "application/rme-json");
             return client;
         }
 
@@ -232,7 +232,7 @@ namespace CytaTro.Server.DraroTec
             dataLoader.Headers.Add("Accept-Encoding", "gzip,deflate,br");
 
             // Set the user agent parameter to the host application name
-            if (config.RequestProtocol == "Unknown")
+            if (string.Equals(config.RequestProtocol, "Unknown", StringComparison.OrdinalIgnoreCase))
             {
                 string hostApplicationName = config.RequestTokenHostApplicationName;
                 dataLoader.Headers.Add("User-Agent", hostApplicationName);

@@ -114,7 +114,7 @@ namespace CytaTro.Server.DraroTec
             if (client == null) { 
                 throw new ArgumentNullException(Resources.FailedToCreateClient); 
             }
-            CancellationTokenSource source = new CancellationTokenSource(TimeSpan.FromMilliseconds(DraroTecTimeSync.GetTimeoutInMilliseconds(request)));
+            using CancellationTokenSource source = new CancellationTokenSource(TimeSpan.FromMilliseconds(DraroTecTimeSync.GetTimeoutInMilliseconds(request)));
 
             var task = Task.Run(async () => { return await client.SendRequest(request, config, source.Token).ConfigureAwait(false); }, source.Token);
             return task.GetAwaiter().GetResult();

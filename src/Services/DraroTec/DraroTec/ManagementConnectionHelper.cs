@@ -529,6 +529,7 @@ namespace CytaTro.Server.DraroTec
                         e.RequestInfo.ActualUsedURL + 1,
                         ExecutionMode.Async);
 
+                    s.Dispose();
                     return;
                 }
             }
@@ -640,7 +641,7 @@ namespace CytaTro.Server.DraroTec
 
                     break;
                 default:
-                    title = "The interface returned an unexpected response state, internal state is '" + e.Response.ResponseException + "', error code " + e.Response.ResponseError.ErrorCode.ToString();
+                    title = "The interface returned an unexpected response state, internal state is '" + e.Response.ResponseException + "', error code " + e.Response.ResponseError?.ErrorCode.ToString();
                     titleDetails = string.Empty;
                     break;
             }
@@ -663,7 +664,7 @@ namespace CytaTro.Server.DraroTec
             values[4] = e.RequestInfo.RequestMethodName;
             values[5] = e.RequestInfo.RequestMethodParameters?.ToString() ?? string.Empty;
             values[6] = e.Response.ContractVersion;
-            values[7] = 2;
+            values[7] = e.Response.Responses?.Count ?? 0;
             values[8] = e.ErrorMessage;
             values[9] = !string.IsNullOrEmpty(e.Response.ResponseException) ? e.Response.ResponseException : string.Empty;
             return string.Format(format, values);
